@@ -92,6 +92,16 @@ namespace DataflowDiagramSurface
 
         public bool SwallowBringIntoView { get; set; }
 
+        private void OnListBoxRequestBringIntoView(object sender, RequestBringIntoViewEventArgs e)
+        {
+            // Selecting or focusing an item asks the scroll viewers around it to bring it into view;
+            // while swallowed, the view stays where the user left it.
+            if (SwallowBringIntoView)
+            {
+                e.Handled = true;
+            }
+        }
+
         #endregion
 
         #endregion
@@ -1224,10 +1234,9 @@ namespace DataflowDiagramSurface
                                 directionLine.X1 = mousePosition.Value.X;
                                 directionLine.Y1 = mousePosition.Value.Y;
 
-                                // This stores a sink anchor view model in the field that normally
-                                // holds the drag's source anchor. OnAnchorMouseUp later reads it
-                                // back with an "as GraphEdgeSourceAnchorViewModel" cast.
-                                _graphEdgeSourceAnchorViewModel = sinkAnchorViewModel;
+                                // The moved edge keeps its source, so the release joins the edge's
+                                // source anchor to the sink anchor it is dropped on.
+                                _graphEdgeSourceAnchorViewModel = _graphEdgeViewModelBeingMoved.SourceAnchorViewModel;
 
                                 return true;
                             }
@@ -1326,8 +1335,10 @@ namespace DataflowDiagramSurface
                 }
             }
 
-            // Clear the direction line.
+            // Clear the direction line, and forget the drag.
             directionLine.Clear();
+            _graphEdgeSourceAnchorViewModel = null;
+            _graphEdgeViewModelBeingMoved = null;
 
             return anchorMouseUp;
         }
@@ -1450,6 +1461,13 @@ namespace DataflowDiagramSurface
 
         private void AddEdge(GraphNodeViewModel<IDataflowItem> hitGraphNodeViewModel, GraphEdgeSinkAnchorViewModel targetSinkAnchorViewModel, int hintSinkIndex = 0)
         {
+            // A sink anchor being dragged moves its edge here instead of adding one.
+            if (_graphEdgeViewModelBeingMoved != null)
+            {
+                ReplaceEdge(hitGraphNodeViewModel, targetSinkAnchorViewModel);
+                return;
+            }
+
             IDataflowItem sourceItem = _graphEdgeSourceAnchorViewModel.GraphNodeViewModel.Item;
             IDataflowItem sinkItem = hitGraphNodeViewModel.Item;
             object sourceData = _graphEdgeSourceAnchorViewModel.Item;
@@ -1463,7 +1481,8 @@ namespace DataflowDiagramSurface
 
         private void ReplaceEdge(GraphNodeViewModel<IDataflowItem> hitGraphNodeViewModel, GraphEdgeSinkAnchorViewModel connectedSinkAnchorViewModel)
         {
-            GraphEdgeViewModel<IDataflowItem> oldEdge = connectedSinkAnchorViewModel.GraphEdgeViewModel;
+            // The edge being moved, if any, is relocated; otherwise the anchor's own edge is.
+            GraphEdgeViewModel<IDataflowItem> oldEdge = _graphEdgeViewModelBeingMoved ?? connectedSinkAnchorViewModel.GraphEdgeViewModel;
             if (oldEdge != null)
             {
                 IDataflowItem newSourceItem = _graphEdgeSourceAnchorViewModel.GraphNodeViewModel.Item;

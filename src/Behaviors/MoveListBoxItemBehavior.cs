@@ -2,6 +2,8 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using DataflowDiagramSurface.AttachedProperties;
+using DataflowDiagramSurface.ViewModels;
+using Ixvatro.Flow.FlowFramework.Dataflow;
 using Ixvatro.Windows.Controls;
 
 namespace DataflowDiagramSurface.Behaviors
@@ -43,9 +45,11 @@ namespace DataflowDiagramSurface.Behaviors
             {
                 listBoxItem.PreviewMouseDown += OnPreviewMouseDown;
                 listBoxItem.MouseMove += OnMouseMove;
+                listBoxItem.PreviewMouseLeftButtonUp += OnPreviewMouseLeftButtonUp;
             }
             else
             {
+                listBoxItem.PreviewMouseLeftButtonUp -= OnPreviewMouseLeftButtonUp;
                 listBoxItem.MouseMove -= OnMouseMove;
                 listBoxItem.PreviewMouseDown -= OnPreviewMouseDown;
             }
@@ -138,6 +142,39 @@ namespace DataflowDiagramSurface.Behaviors
                     // maths still uses DragPoint.
                     ListBoxItemAttachedProperties.SetMoveStartPoint(listBoxItem, currentPosition);
                 }
+            }
+        }
+
+        /// <summary>
+        /// Ends a move on release. Only the item that the press captured acts, so the outer items
+        /// that the preview also passes through are skipped.
+        /// </summary>
+        private static void OnPreviewMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
+        {
+            ListBoxItem listBoxItem = sender as ListBoxItem;
+
+            if (listBoxItem == null || !listBoxItem.IsMouseCaptured)
+            {
+                return;
+            }
+
+            listBoxItem.ReleaseMouseCapture();
+
+            DataflowSurface dataflowSurface = listBoxItem.GetVisualTreeAncestor<DataflowSurface>();
+            if (dataflowSurface != null)
+            {
+                dataflowSurface.DragPoint = null;
+            }
+
+            GraphNodeViewModel<IDataflowItem> graphNodeViewModel = listBoxItem.DataContext as GraphNodeViewModel<IDataflowItem>;
+            if (graphNodeViewModel != null)
+            {
+                // The view model takes the position that the move left on the item, so its anchors
+                // and edges follow; clearing the local values lets the bindings lead again.
+                graphNodeViewModel.Left = Canvas.GetLeft(listBoxItem);
+                graphNodeViewModel.Top = Canvas.GetTop(listBoxItem);
+                listBoxItem.ClearValue(Canvas.LeftProperty);
+                listBoxItem.ClearValue(Canvas.TopProperty);
             }
         }
 

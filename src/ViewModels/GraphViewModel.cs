@@ -132,6 +132,13 @@ namespace DataflowDiagramSurface.ViewModels
             return dataObject.GetData(Type.GetType(runtimeType)) as Type;
         }
 
+        private static TObject GetDraggedObject<TObject>(IDataObject dataObject) where TObject : class
+        {
+            // Reads data stored under the object's type name. Null when the drag carries anything
+            // else.
+            return dataObject.GetData(typeof(TObject)) as TObject;
+        }
+
         /// <summary>
         /// Static flag read by CreateNodeViewModel, so it affects whichever graph builds a node
         /// view model while it is set, not only this one.
@@ -421,8 +428,8 @@ namespace DataflowDiagramSurface.ViewModels
                 container.ApplyCalculatedLayout();
                 container.ResizeToInnerNodesBounds();
 
-                // Runs on this graph's Nodes on every pass, not on the container just laid out.
-                foreach (GraphNodeViewModel<T> node in Nodes)
+                // Clears the overlap warning of the nodes just laid out.
+                foreach (GraphNodeViewModel<T> node in container.Nodes)
                 {
                     node.IsObscuringOrImpersonating = false;
                 }
