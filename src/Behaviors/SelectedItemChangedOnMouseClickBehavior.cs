@@ -1,6 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
+using System.Windows.Media;
 using System.Windows.Shapes;
 using DataflowDiagramSurface.ViewModels;
 using Ixvatro.Flow.FlowFramework.Dataflow;
@@ -74,7 +75,12 @@ namespace DataflowDiagramSurface.Behaviors
 
                 GraphNodeViewModel<IDataflowItem> graphNodeViewModel = clickedListBoxItem.DataContext as GraphNodeViewModel<IDataflowItem>;
 
-                if (graphNodeViewModel != null && MoveListBoxItemBehavior.IsListBoxItemMovable(clickedListBoxItem))
+                // A press that an element inside the item has captured, such as a resize thumb or
+                // the expander's toggle, is left to that element.
+                Visual capturedVisual = Mouse.Captured as Visual;
+                bool isCapturedWithinItem = capturedVisual != null && clickedListBoxItem.IsAncestorOf(capturedVisual);
+
+                if (graphNodeViewModel != null && MoveListBoxItemBehavior.IsListBoxItemMovable(clickedListBoxItem) && !isCapturedWithinItem)
                 {
                     // Selection and the drag state are only set when capture succeeds; without
                     // capture the move handler never moves the item.

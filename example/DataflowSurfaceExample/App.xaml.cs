@@ -1,0 +1,6 @@
+namespace DataflowSurfaceExample
+{
+    public partial class App
+    {
+    }
+}
