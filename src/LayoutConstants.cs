@@ -42,7 +42,7 @@ namespace DataflowDiagramSurface
         public double SourceAnchorDistanceFromCollapsedNode { get; set; } = 5;
 
         /// <summary>
-        /// Gets or sets the room above a sink anchor that an arriving edge keeps straight.
+        /// Gets or sets the room above a sink node that an edge needs to run straight down to it.
         /// </summary>
         public double SinkAnchorDisplaySpacing { get; set; } = 10;
 
