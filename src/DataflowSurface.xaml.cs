@@ -92,10 +92,12 @@ namespace DataflowDiagramSurface
 
         public bool SwallowBringIntoView { get; set; }
 
-        private void OnListBoxRequestBringIntoView(object sender, RequestBringIntoViewEventArgs e)
+        private void OnListBoxItemRequestBringIntoView(object sender, RequestBringIntoViewEventArgs e)
         {
             // Selecting or focusing an item asks the scroll viewers around it to bring it into view;
-            // while swallowed, the view stays where the user left it.
+            // while swallowed, the view stays where the user left it. This runs on the item, before
+            // the list box's own scroll viewer: the request that it raises later, once it has made
+            // the item visible, passes on to the host's scroll viewer.
             if (SwallowBringIntoView)
             {
                 e.Handled = true;
