@@ -341,6 +341,10 @@ namespace DataflowDiagramSurface
         {
             Rect surfaceItemsBoundingBox = GetListBoxItemsBoundingBox(WpfHelper.GetVisualTreeAncestor<ListBox>(listBoxItem));
 
+            // Padding is added as for the height, so the width set here is the one that the grow
+            // check in UpdateRootSurfaceSize asks for.
+            surfaceItemsBoundingBox.Width += GraphTemplateSelector.LayoutConstants.ExpandedListBoxItemBoundsWidthPadding;
+
             double surfaceVisibleWidth = scrollViewer.ActualWidth - GraphTemplateSelector.LayoutConstants.WidthDifferenceOfScrollContentPresenterAndCanvasWidth;
 
             // If boundary width of items no longer require the Surface element to be as large, then clear width property.
@@ -975,8 +979,9 @@ namespace DataflowDiagramSurface
                         listBoxItem.SetCurrentValue(HeightProperty, newHeight);
                         // Moving the top by the same difference keeps the bottom edge fixed. For
                         // example, with top 40 and a difference of -10, the node grows by 10 and
-                        // its top becomes 30.
-                        Canvas.SetTop(listBoxItem, Canvas.GetTop(listBoxItem) + verticalHeightDifference);
+                        // its top becomes 30. Like the height, the top keeps its binding, so the
+                        // node view model and its anchors follow.
+                        listBoxItem.SetCurrentValue(Canvas.TopProperty, Canvas.GetTop(listBoxItem) + verticalHeightDifference);
                     }
                 }
                 break;
@@ -1005,7 +1010,7 @@ namespace DataflowDiagramSurface
 
                         // Shifting the left edge by the width difference keeps the right edge
                         // fixed.
-                        Canvas.SetLeft(listBoxItem, Canvas.GetLeft(listBoxItem) + horizontalWidthDifference);
+                        listBoxItem.SetCurrentValue(Canvas.LeftProperty, Canvas.GetLeft(listBoxItem) + horizontalWidthDifference);
                     }
                 }
                 break;

@@ -40,16 +40,23 @@ namespace DataflowDiagramSurface.Behaviors
             if ((bool)e.NewValue)
             {
                 // The ancestor is looked up when the property changes. If the surface is not yet
-                // in a ScrollViewer, no handler is ever attached.
+                // in a ScrollViewer, as when the property is set in markup, it is looked up again
+                // once the surface is loaded.
                 ScrollViewer scrollViewer = dataflowSurface.GetVisualTreeAncestor<ScrollViewer>();
 
                 if (scrollViewer != null)
                 {
                     scrollViewer.SizeChanged += OnSizeChanged;
                 }
+                else
+                {
+                    dataflowSurface.Loaded += OnLoaded;
+                }
             }
             else
             {
+                dataflowSurface.Loaded -= OnLoaded;
+
                 // Detaching only works if the same ScrollViewer is still the ancestor. Otherwise
                 // the old handler stays subscribed.
                 ScrollViewer scrollViewer = dataflowSurface.GetVisualTreeAncestor<ScrollViewer>();
@@ -58,6 +65,23 @@ namespace DataflowDiagramSurface.Behaviors
                 {
                     scrollViewer.SizeChanged -= OnSizeChanged;
                 }
+            }
+        }
+
+        /// <summary>
+        /// Attaches the size handler once a surface that was enabled before it was placed in a
+        /// ScrollViewer is loaded. Like the attach in OnIsEnabledChanged, it happens only once.
+        /// </summary>
+        private static void OnLoaded(object sender, RoutedEventArgs e)
+        {
+            DataflowSurface dataflowSurface = (DataflowSurface)sender;
+            dataflowSurface.Loaded -= OnLoaded;
+
+            ScrollViewer scrollViewer = dataflowSurface.GetVisualTreeAncestor<ScrollViewer>();
+
+            if (scrollViewer != null)
+            {
+                scrollViewer.SizeChanged += OnSizeChanged;
             }
         }
 

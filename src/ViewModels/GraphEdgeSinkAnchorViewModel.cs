@@ -43,7 +43,7 @@ namespace DataflowDiagramSurface.ViewModels
             {
                 // Returns Disconnected when no edge uses this anchor yet, which keeps the
                 // comparisons below from reaching a null source anchor view model.
-                if (GraphEdgeViewModel == null || GraphEdgeViewModel.SinkAnchorViewModel == null)
+                if (GraphEdgeViewModel == null || GraphEdgeViewModel.SourceAnchorViewModel == null)
                     return AnchorOrientation.Disconnected;
 
                 // A sink to the right of its source faces left; equal X counts as centered, so
