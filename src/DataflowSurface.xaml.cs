@@ -262,20 +262,20 @@ namespace DataflowDiagramSurface
 
         private static ListBoxItem GetOutermostListBoxItem(ListBoxItem listBoxItem)
         {
-            ListBoxItem e = listBoxItem;
+            ListBoxItem outermostListBoxItem = listBoxItem;
             ListBoxItem parent;
             // This climbs until no ListBoxItem ancestor remains, returning the top-level node
             // container. An item with no ancestor returns itself.
             do
             {
-                parent = WpfHelper.GetVisualTreeAncestor<ListBoxItem>(e);
+                parent = WpfHelper.GetVisualTreeAncestor<ListBoxItem>(outermostListBoxItem);
                 if (parent != null)
                 {
-                    e = parent;
+                    outermostListBoxItem = parent;
                 }
             } while (parent != null);
 
-            return e;
+            return outermostListBoxItem;
         }
 
         private static DataflowSurface GetRootDataflowSurface(ListBoxItem listBoxItem)
@@ -619,10 +619,9 @@ namespace DataflowDiagramSurface
                     // and the last container found is returned.
                     nestedListBox = listBoxItem != null ? WpfHelper.GetVisualChild<ListBox>(listBoxItem) : null;
 
-                    // The non-short-circuit & gives the same result here because both operands are
-                    // plain bools. When returnTopmostItem is set, the loop stops after the
-                    // outermost node's container and returns that one.
-                    if (i == 0 & returnTopmostItem)
+                    // When returnTopmostItem is set, the loop stops after the outermost node's
+                    // container and returns that one.
+                    if (i == 0 && returnTopmostItem)
                     {
                         break;
                     }
@@ -667,7 +666,7 @@ namespace DataflowDiagramSurface
 
                 if (parent != null)
                 {
-                    System.Windows.Point topLeft = frameworkElement.TransformToAncestor(parent).Transform(new System.Windows.Point(0, 0));
+                    Point topLeft = frameworkElement.TransformToAncestor(parent).Transform(new Point(0, 0));
                     return new Rect(topLeft.X, topLeft.Y, frameworkElement.ActualWidth, frameworkElement.ActualHeight);
                 }
             }
@@ -1095,7 +1094,7 @@ namespace DataflowDiagramSurface
         {
             if (SelectedNodeChanging != null)
             {
-                SelectedNodeChanging(this, new System.EventArgs());
+                SelectedNodeChanging(this, new EventArgs());
             }
         }
 
@@ -1195,13 +1194,13 @@ namespace DataflowDiagramSurface
                             // being targeted.
                             if (!IsMouseOverSiblingNode(graphEdgeSourceAnchorViewModel, mousePosition.Value))
                             {
-                                UpdateDirectionLineEndpoint(mousePosition.GetValueOrDefault());
+                                UpdateDirectionLineEndpoint(mousePosition.Value);
                                 ScrollToDirectionLineEndpoint();
                             }
                         }
                         else
                         {
-                            UpdateDirectionLineEndpoint(mousePosition.GetValueOrDefault());
+                            UpdateDirectionLineEndpoint(mousePosition.Value);
                             ScrollToDirectionLineEndpoint();
                         }
                     }
@@ -1231,7 +1230,7 @@ namespace DataflowDiagramSurface
                         // The edge being moved is the one in the node's parent graph whose sink
                         // anchor is this anchor. If no edge is attached, the press still keeps
                         // mouse capture but returns false.
-                        _graphEdgeViewModelBeingMoved =  sinkAnchorViewModel.GraphNodeViewModel.ParentGraph.Edges.FirstOrDefault(item => item.SinkAnchor == sinkAnchorViewModel.GraphEdgeSinkAnchor);
+                        _graphEdgeViewModelBeingMoved = sinkAnchorViewModel.GraphNodeViewModel.ParentGraph.Edges.FirstOrDefault(item => item.SinkAnchor == sinkAnchorViewModel.GraphEdgeSinkAnchor);
                         if (_graphEdgeViewModelBeingMoved != null)
                         {
                             Point? mousePosition = WpfHelper.GetMousePosition(listBox);
@@ -1314,7 +1313,7 @@ namespace DataflowDiagramSurface
                                         if (limitedInTransformationViewModel != null)
                                         {
                                             int hintSinkIndex;
-                                            GraphEdgeSinkAnchorViewModel targetSinkAnchor = GetTargetedSinkAnchor(hitGraphNodeViewModel, limitedInTransformationViewModel.SinkAnchorsCount, hitListBoxItem, mousePosition.GetValueOrDefault(), out hintSinkIndex);
+                                            GraphEdgeSinkAnchorViewModel targetSinkAnchor = GetTargetedSinkAnchor(hitGraphNodeViewModel, limitedInTransformationViewModel.SinkAnchorsCount, hitListBoxItem, mousePosition.Value, out hintSinkIndex);
                                             if (targetSinkAnchor != null)
                                             {
                                                 AddEdge(hitGraphNodeViewModel, targetSinkAnchor, hintSinkIndex);
@@ -1478,7 +1477,7 @@ namespace DataflowDiagramSurface
             IDataflowItem sourceItem = _graphEdgeSourceAnchorViewModel.GraphNodeViewModel.Item;
             IDataflowItem sinkItem = hitGraphNodeViewModel.Item;
             object sourceData = _graphEdgeSourceAnchorViewModel.Item;
-            object sinkData = ((GraphEdgeAnchor)(targetSinkAnchorViewModel.GraphEdgeSinkAnchor)).Item;
+            object sinkData = targetSinkAnchorViewModel.GraphEdgeSinkAnchor.Item;
 
             if (OnPreviewAddEdge(sourceItem, sinkItem, sourceData, sinkData))
             {
@@ -1495,7 +1494,7 @@ namespace DataflowDiagramSurface
                 IDataflowItem newSourceItem = _graphEdgeSourceAnchorViewModel.GraphNodeViewModel.Item;
                 IDataflowItem newSinkItem = hitGraphNodeViewModel.Item;
                 object newSourceData = _graphEdgeSourceAnchorViewModel.Item;
-                object newSinkData = ((GraphEdgeAnchor)(connectedSinkAnchorViewModel.GraphEdgeSinkAnchor)).Item;
+                object newSinkData = connectedSinkAnchorViewModel.GraphEdgeSinkAnchor.Item;
 
                 var rawOldEdge = oldEdge.Edge;
                 if (rawOldEdge != null)
