@@ -108,7 +108,7 @@ namespace DataflowDiagramSurface.ViewModels
 
         // Event Handlers (2) 
 
-        private void GraphEdgeAnchor_IndexChanged(object sender, System.EventArgs e)
+        private void GraphEdgeAnchor_IndexChanged(object sender, EventArgs e)
         {
             OnPropertyChanged("Position");
         }

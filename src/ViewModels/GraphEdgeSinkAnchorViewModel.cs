@@ -75,13 +75,13 @@ namespace DataflowDiagramSurface.ViewModels
             {
                 var bounds = GraphNodeViewModel.Bounds;
                 double difference;
-                var isContainsTransformation = false; // Contains an AST that is a single-input transformation
-                var isInTransformation = false; // Contians an AST that is an In-Transformation
+                var isSingleInTransformation = false; // Contains an AST that is a single-input transformation
+                var isLimitedInTransformation = false; // Contains an AST whose view model limits its inputs
                 var isConstraintContainer = false; // Contained in a container with a constraint mode
                 if (GraphNodeViewModel.FrameworkItem != null)
                 {
-                    isContainsTransformation = GraphNodeViewModel.FrameworkItem is AstSingleInTransformationNode;
-                    isInTransformation = GraphNodeViewModel.FrameworkItem.PropertyChangeNotificationTarget is ILimitedInTransformationViewModel;
+                    isSingleInTransformation = GraphNodeViewModel.FrameworkItem is AstSingleInTransformationNode;
+                    isLimitedInTransformation = GraphNodeViewModel.FrameworkItem.PropertyChangeNotificationTarget is ILimitedInTransformationViewModel;
                     AstContainerTaskBaseNode container = GraphNodeViewModel.FrameworkItem.ParentItem as AstContainerTaskBaseNode;
                     isConstraintContainer = container != null && (container.ConstraintMode == ContainerConstraintMode.Success || container.ConstraintMode == ContainerConstraintMode.Failure || container.ConstraintMode == ContainerConstraintMode.Completion);
                 }
@@ -89,7 +89,7 @@ namespace DataflowDiagramSurface.ViewModels
                 // These nodes leave a gap at each end: with width 120 and 2 anchors the spacing is
                 // 40, giving X at 40 and 80; otherwise the spacing is 60, putting the last anchor
                 // at the right corner.
-                if (isContainsTransformation || isInTransformation || isConstraintContainer)
+                if (isSingleInTransformation || isLimitedInTransformation || isConstraintContainer)
                 {
                     difference = bounds.Width / (TotalEdgeConnectionPoints + 1);
                 }

@@ -62,14 +62,14 @@ namespace DataflowDiagramSurface.ViewModels
             {
                 // Invariant culture keeps the decimal point a period, since a comma would split
                 // coordinates in the path mini-language.
-                string halfWidth = this.GraphNodeViewModel.ParentGraph.LayoutConstants.SourceAnchorHalfWidth.ToString(CultureInfo.InvariantCulture)
+                string stemBottomPoint = this.GraphNodeViewModel.ParentGraph.LayoutConstants.SourceAnchorHalfWidth.ToString(CultureInfo.InvariantCulture)
                     + "," + this.GraphNodeViewModel.ParentGraph.LayoutConstants.SourceAnchorHeight.ToString(CultureInfo.InvariantCulture);
-                string halfWidthY = this.GraphNodeViewModel.ParentGraph.LayoutConstants.SourceAnchorHalfWidth.ToString(CultureInfo.InvariantCulture) + ",0";
-                string twiceWidth = (this.GraphNodeViewModel.ParentGraph.LayoutConstants.SourceAnchorHalfWidth * 2).ToString(CultureInfo.InvariantCulture) + ",13";
+                string stemTopPoint = this.GraphNodeViewModel.ParentGraph.LayoutConstants.SourceAnchorHalfWidth.ToString(CultureInfo.InvariantCulture) + ",0";
+                string rightEndPoint = (this.GraphNodeViewModel.ParentGraph.LayoutConstants.SourceAnchorHalfWidth * 2).ToString(CultureInfo.InvariantCulture) + ",13";
                 // Draws a hook from the bottom left up to the peak at half width and down to the
                 // bottom right at twice the half width, with its height fixed at 13.
-                return "M 0,13" + " L " + halfWidth + " " + halfWidthY
-                    + " " + halfWidth + " " + twiceWidth;
+                return "M 0,13" + " L " + stemBottomPoint + " " + stemTopPoint
+                    + " " + stemBottomPoint + " " + rightEndPoint;
             }
         }
         
