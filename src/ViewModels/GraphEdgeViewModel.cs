@@ -1,8 +1,7 @@
+using System.ComponentModel;
 using System.Globalization;
 using System.Linq;
 using System.Windows;
-using System.Windows.Media;
-using System.Windows.Shapes;
 using Ixvatro.Utility.Graph;
 using Ixvatro.Windows.Controls.ViewModel;
 using Ixvatro.Flow.FlowFramework.Dataflow;
@@ -63,7 +62,7 @@ namespace DataflowDiagramSurface.ViewModels
             }
         }
 
-        private void GraphAnchorViewModel_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
+        private void GraphAnchorViewModel_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             if (e.PropertyName == "Position")
             {
@@ -152,8 +151,7 @@ namespace DataflowDiagramSurface.ViewModels
             get
             {
                 // Edges always sit far behind nodes and anchors so lines never cover them.
-                int zIndex = -100;
-                return zIndex;    
+                return -100;
             }
         }
 
@@ -193,13 +191,6 @@ namespace DataflowDiagramSurface.ViewModels
 
         private void GeneratePaths()
         {
-            // This path object is never used; only the path strings set below reach the view.
-            var path = new Path
-            {
-                Stroke = Brushes.Black,
-                StrokeThickness = 1
-            };
-
             if (_graphSourceAnchorViewModel != null && _graphSinkAnchorViewModel != null && _graphSourceNodeViewModel != null && _graphSinkNodeViewModel != null)
             {
                 CreatePath(_graphSourceAnchorViewModel.Position,
@@ -260,23 +251,23 @@ namespace DataflowDiagramSurface.ViewModels
             // Don't draw jig-jagged edges if nodes don't overlap
             if (((sourceNodeBounds.Bottom + Graph.LayoutConstants.GraphEdgeMinimumVerticalNodeSpacing + Graph.LayoutConstants.SinkAnchorDisplaySpacing) <= sinkNodeBounds.Top))
             {
-                Point source2D = new Point(sourceAnchorPosition.X, sourceAnchorPosition.Y + ExtensionPointVerticalSpacing);
-                Point sink2D = new Point(sinkAnchorPosition.X, source2D.Y);
+                Point belowSource = new Point(sourceAnchorPosition.X, sourceAnchorPosition.Y + ExtensionPointVerticalSpacing);
+                Point aboveSink = new Point(sinkAnchorPosition.X, belowSource.Y);
 
-                pathData = pathData + " L " + source2D.ToString(CultureInfo.InvariantCulture) + " L " + sink2D.ToString(CultureInfo.InvariantCulture)
+                pathData = pathData + " L " + belowSource.ToString(CultureInfo.InvariantCulture) + " L " + aboveSink.ToString(CultureInfo.InvariantCulture)
                     + " L " + sinkAnchorPosition.ToString(CultureInfo.InvariantCulture);
             }
             else
             {
                 // Otherwise the edge goes down, across to a middle column, up to above the sink,
                 // across, then down, routing around both nodes.
-                Point source2D = new Point(sourceAnchorPosition.X, sourceAnchorPosition.Y + Graph.LayoutConstants.GraphEdgeMinimumVerticalNodeSpacing + ExtensionPointVerticalSpacing);
-                Point middle = new Point(GetMiddleXPosition(sourceNodeBounds, sinkNodeBounds), source2D.Y);
-                Point sink2D = new Point(middle.X, sinkAnchorPosition.Y - Graph.LayoutConstants.GraphEdgeMinimumVerticalNodeSpacing);
-                Point sink3D = new Point(sinkAnchorPosition.X, sink2D.Y);
+                Point belowSource = new Point(sourceAnchorPosition.X, sourceAnchorPosition.Y + Graph.LayoutConstants.GraphEdgeMinimumVerticalNodeSpacing + ExtensionPointVerticalSpacing);
+                Point middle = new Point(GetMiddleXPosition(sourceNodeBounds, sinkNodeBounds), belowSource.Y);
+                Point middleAboveSink = new Point(middle.X, sinkAnchorPosition.Y - Graph.LayoutConstants.GraphEdgeMinimumVerticalNodeSpacing);
+                Point aboveSink = new Point(sinkAnchorPosition.X, middleAboveSink.Y);
 
-                pathData = pathData + " L " + source2D.ToString(CultureInfo.InvariantCulture) + " L " + middle.ToString(CultureInfo.InvariantCulture) + " L " + sink2D.ToString(CultureInfo.InvariantCulture)
-                    + " L " + sink3D.ToString(CultureInfo.InvariantCulture) + " L " + sinkAnchorPosition.ToString(CultureInfo.InvariantCulture);
+                pathData = pathData + " L " + belowSource.ToString(CultureInfo.InvariantCulture) + " L " + middle.ToString(CultureInfo.InvariantCulture) + " L " + middleAboveSink.ToString(CultureInfo.InvariantCulture)
+                    + " L " + aboveSink.ToString(CultureInfo.InvariantCulture) + " L " + sinkAnchorPosition.ToString(CultureInfo.InvariantCulture);
             }
 
             PathData = pathData;
