@@ -219,7 +219,7 @@ namespace DataflowDiagramSurface.ViewModels
                 AstContainerTaskBaseNode containerTaskNode = referenceableItem as AstContainerTaskBaseNode;
                 AstRetryContainerTaskNode retryContainerTaskNode = referenceableItem as AstRetryContainerTaskNode;
                 AstMergeTaskNode mergeTaskNode = referenceableItem as AstMergeTaskNode;
-                AstFileSystemTaskNode fileSystemTaskTaskNode = referenceableItem as AstFileSystemTaskNode;
+                AstFileSystemTaskNode fileSystemTaskNode = referenceableItem as AstFileSystemTaskNode;
                 AstFtpTaskNode ftpTaskNode = referenceableItem as AstFtpTaskNode;
                 AstXmlTaskNode xmlTaskNode = referenceableItem as AstXmlTaskNode;
                 AstTransferLoginsTaskNode transferLoginsTaskNode = referenceableItem as AstTransferLoginsTaskNode;
@@ -249,9 +249,9 @@ namespace DataflowDiagramSurface.ViewModels
                 {
                     mergeTaskNode.UnspecifiedColumnDefaultUsageType = MergeColumnUsage.Unspecified;
                 }
-                else if (fileSystemTaskTaskNode != null)
+                else if (fileSystemTaskNode != null)
                 {
-                    fileSystemTaskTaskNode.Operation = FileSystemTaskOperation.CopyFileNoOverwrite;
+                    fileSystemTaskNode.Operation = FileSystemTaskOperation.CopyFileNoOverwrite;
                 }
                 else if (ftpTaskNode != null)
                 {
@@ -442,15 +442,15 @@ namespace DataflowDiagramSurface.ViewModels
             // The post layout nodes need to map back to view model nodes and their corresponding graph nodes so
             // it is necessary to maintain these relationships during the conversion to Geometry Graph nodes
             Dictionary<GraphNode<T>, Node> graphNodeToGeometryNodeMap = new Dictionary<GraphNode<T>, Node>();
-            Dictionary<Node, GraphNode<T>> geometryToNodeViewModel = new Dictionary<Node, GraphNode<T>>();
+            Dictionary<Node, GraphNode<T>> geometryNodeToGraphNodeMap = new Dictionary<Node, GraphNode<T>>();
 
-            Microsoft.Msagl.GeometryGraph msaglGeometryGraph = new Microsoft.Msagl.GeometryGraph();
+            GeometryGraph msaglGeometryGraph = new GeometryGraph();
 
             int x = 0;
             // HACK: Transformation Nodes have no children so MSAGL places them at the same origin (0, 0) and only their sizes are kept track
             // so this work around adds a dummy node
-            GraphNodeViewModel<T> tempTransformationNodeViewModel = Nodes.FirstOrDefault();
-            if (tempTransformationNodeViewModel != null && tempTransformationNodeViewModel.Item is AstTransformationNode)
+            GraphNodeViewModel<T> firstNodeViewModel = Nodes.FirstOrDefault();
+            if (firstNodeViewModel != null && firstNodeViewModel.Item is AstTransformationNode)
             {
                 msaglGeometryGraph.AddNode(new Node("__IXVATRO_DUMMY_NODE" + x++, new Ellipse(0, 0, new Microsoft.Msagl.Point())));
             }
@@ -483,7 +483,7 @@ namespace DataflowDiagramSurface.ViewModels
                 Node msaglGeometryNode = new Node(uniqueName, new Ellipse(nodeViewModel.Width / 2.0, modifiedHeight / 2.0, new Microsoft.Msagl.Point()));
                 msaglGeometryGraph.AddNode(msaglGeometryNode);
                 graphNodeToGeometryNodeMap[nodeViewModel.GraphNode] = msaglGeometryNode;
-                geometryToNodeViewModel[msaglGeometryNode] = nodeViewModel.GraphNode;
+                geometryNodeToGraphNodeMap[msaglGeometryNode] = nodeViewModel.GraphNode;
 
                 visitedNodeViewModels.Add(nodeViewModel);
 
@@ -513,7 +513,7 @@ namespace DataflowDiagramSurface.ViewModels
 
             // Removes every geometry node with no mapped graph node, which here is only the dummy
             // node.
-            var nodesToRemove = msaglGeometryGraph.NodeMap.Values.Where(node => !geometryToNodeViewModel.ContainsKey(node)).ToList();
+            var nodesToRemove = msaglGeometryGraph.NodeMap.Values.Where(node => !geometryNodeToGraphNodeMap.ContainsKey(node)).ToList();
             foreach (var geometryNode in nodesToRemove)
             {
                 msaglGeometryGraph.RemoveNode(geometryNode);
@@ -523,11 +523,11 @@ namespace DataflowDiagramSurface.ViewModels
             msaglGeometryGraph.Translate(new Microsoft.Msagl.Point(-msaglGeometryGraph.BoundingBox.Left, -msaglGeometryGraph.BoundingBox.Bottom));
             foreach (Node geometryNode in msaglGeometryGraph.NodeMap.Values)
             {
-                if (geometryToNodeViewModel.ContainsKey(geometryNode))
+                if (geometryNodeToGraphNodeMap.ContainsKey(geometryNode))
                 {
-                    Rectangle geometrySize = geometryNode.BoundingBox;
+                    Rectangle geometryBounds = geometryNode.BoundingBox;
 
-                    var graphNode = geometryToNodeViewModel[geometryNode];
+                    var graphNode = geometryNodeToGraphNodeMap[geometryNode];
                     GraphNodeViewModel<T> graphNodeViewModel = Nodes.FirstOrDefault(item => item.GraphNode == graphNode);
 
                     if (graphNodeViewModel != null)
@@ -535,8 +535,8 @@ namespace DataflowDiagramSurface.ViewModels
                         // MSAGL's y axis points up while WPF's points down, so Top is the distance
                         // below the box's top edge. Example: box top 300, node top 250 gives Top
                         // 50.
-                        graphNodeViewModel.Top = msaglGeometryGraph.BoundingBox.Top - geometrySize.Top;
-                        graphNodeViewModel.Left = geometrySize.Left;
+                        graphNodeViewModel.Top = msaglGeometryGraph.BoundingBox.Top - geometryBounds.Top;
+                        graphNodeViewModel.Left = geometryBounds.Left;
                     }
                 }
             }
@@ -806,7 +806,7 @@ namespace DataflowDiagramSurface.ViewModels
                     box.Union(new Rect(node.Left, node.Top, node.Width, node.Height));
                 }
 
-                return new Rect(box.X, box.Y, box.Width, box.Height);
+                return box;
             }
         }
 
@@ -936,12 +936,12 @@ namespace DataflowDiagramSurface.ViewModels
 
                 case NotifyCollectionChangedAction.Remove:
                 {
-                    foreach (Object item in e.OldItems)
+                    foreach (object item in e.OldItems)
                     {
                         GraphNode<T> graphNode = item as GraphNode<T>;
                         if (graphNode != null)
                         {
-                            GraphNodeViewModel<T> node = Nodes.FirstOrDefault(item2 => item2.GraphNode == graphNode);
+                            GraphNodeViewModel<T> node = Nodes.FirstOrDefault(nodeViewModel => nodeViewModel.GraphNode == graphNode);
 
                             if (node != null)
                             {
@@ -1003,7 +1003,7 @@ namespace DataflowDiagramSurface.ViewModels
                         GraphEdge<T> graphEdge = item as GraphEdge<T>;
                         if (graphEdge != null)
                         {
-                            GraphEdgeViewModel<T> edge = Edges.FirstOrDefault(item2 => item2.Edge == graphEdge);
+                            GraphEdgeViewModel<T> edge = Edges.FirstOrDefault(edgeViewModel => edgeViewModel.Edge == graphEdge);
 
                             if (edge != null)
                             {
